@@ -8,6 +8,104 @@ using System.Collections.Generic;
 namespace NesExtendPatchTool
 {
     /// <summary>
+    /// メインウィンドウ: スクリプトとソースROMを選んで実行する
+    /// </summary>
+    public partial class Form1 : Form
+    {
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public Form1()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// スクリプトファイルを選ぶ
+        /// </summary>
+        private void buttonScript_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "All files (*.*)|*.*";
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    this.textBoxScript.Text = dialog.FileName;
+                }
+            }
+        }
+
+        /// <summary>
+        /// ソースROMファイルを選ぶ (選んだ順がイニシャルA, B, C…の順)
+        /// </summary>
+        private void buttonFiles_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "NES ROM (*.nes)|*.nes|All files (*.*)|*.*";
+                dialog.Multiselect = true;
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    this.listBoxFiles.Items.Clear();
+                    this.listBoxFiles.Items.AddRange(dialog.FileNames);
+                }
+            }
+        }
+
+        /// <summary>
+        /// スクリプトを実行する
+        /// </summary>
+        private void buttonExecute_Click(object sender, EventArgs e)
+        {
+            string scriptPath = this.textBoxScript.Text;
+            if (string.IsNullOrEmpty(scriptPath))
+            {
+                MessageBox.Show(this, "Select a script file.", this.Text);
+                return;
+            }
+            try
+            {
+                byte[] bytes = File.ReadAllBytes(scriptPath);
+                Encoding encoding = GetEncoding.GetCode(bytes) ?? Encoding.Default;
+                string script;
+                using (var reader = new StreamReader(new MemoryStream(bytes), encoding))
+                {
+                    script = reader.ReadToEnd();
+                }
+                Nesp nesp;
+                if (this.listBoxFiles.Items.Count == 0)
+                {
+                    nesp = new Nesp(scriptPath, script);
+                }
+                else
+                {
+                    var files = new string[this.listBoxFiles.Items.Count];
+                    this.listBoxFiles.Items.CopyTo(files, 0);
+                    nesp = new Nesp(scriptPath, script, files);
+                }
+                byte[] result = nesp.Execute();
+                MessageBox.Show(this, "Done. The result is " + result.Length + " bytes.", this.Text);
+            }
+            catch (NespException err)
+            {
+                string message = "Script error: " + err.ScriptLine;
+                if (err.BadCommand) { message += "\nunknown command"; }
+                if (err.BadInitialForCommand) { message += "\nthis command takes no initial"; }
+                if (err.InnerException != null) { message += "\n" + err.Message; }
+                MessageBox.Show(this, message, this.Text);
+            }
+            catch (IpsException err)
+            {
+                MessageBox.Show(this, "IPS error: " + err.Message, this.Text);
+            }
+            catch (IOException err)
+            {
+                MessageBox.Show(this, err.Message, this.Text);
+            }
+        }
+    }
+
+    /// <summary>
     /// Runs script lines in order against one growing output buffer. Source images are held by
     /// their initial until replaced.
     /// </summary>
@@ -99,7 +197,7 @@ namespace NesExtendPatchTool
                     StepProcess(process, data);
                 }
                 catch (IpsException) { throw; }
-                catch { throw new NespException(process.Line); }
+                catch (Exception e) { throw new NespException(e, process.Line); }
             }
             return data.ToArray();
         }

@@ -87,12 +87,14 @@ namespace NesExtendPatchTool
         /// <param name="text">スクリプト</param>
         public NespProcess(string text)
         {
-            // Any failure while parsing, including a format or index error from a missing
-            // argument, is reported as a NespException that carries the raw line.
+            // A NespException with its flags set passes through; any other failure while parsing,
+            // including a format or index error from a missing argument, is reported as a
+            // NespException that carries the raw line.
             try
             {
                 this.LoadParameterFromScript(text);
             }
+            catch (NespException) { throw; }
             catch
             {
                 throw new NespException(text);
@@ -115,11 +117,8 @@ namespace NesExtendPatchTool
             //トリムした命令行
             this.Line = text.Trim();
 
-            //大文字に統一
-            string uLine = Line.ToUpper();
-
             //スペース区切りで配列へ分割
-            string[] commands = this.SplitLine(uLine, SPLIT_CHAR);
+            string[] commands = this.SplitLine(this.Line, SPLIT_CHAR);
             if (commands == null || commands.Length < 1)
             {
                 throw new Exception("NESP Script error");
