@@ -168,7 +168,7 @@ namespace NesExtendPatchTool
                         this.ProcessType = ProcessType.Ips;
                         return;
                     }
-                    break;
+                    throw new Exception("NESP Script error");
 
                 case "FILE":
                     //イニシャル判定(EはEXEのE、Fはフォルダ指定のF)
@@ -189,10 +189,14 @@ namespace NesExtendPatchTool
                         this.ByteValue = 0;
                         this.Size = Convert.ToInt32(pcommands[1], 16);
                     }
-                    if (pcommands.Length == 3)
+                    else if (pcommands.Length == 3)
                     {
                         this.ByteValue = Convert.ToByte(pcommands[1], 16);
                         this.Size = Convert.ToInt32(pcommands[2], 16);
+                    }
+                    else
+                    {
+                        throw new Exception("NESP Script error");
                     }
                     this.ProcessType = ProcessType.AddDummy;
                     return;
@@ -309,7 +313,7 @@ namespace NesExtendPatchTool
                 case "COPY":
                     if (pcommands.Length != 3)
                     {
-                        return;
+                        throw new Exception("NESP Script error");
                     }
                     this.Addr = Convert.ToInt32(pcommands[1], 16);
                     this.Size = Convert.ToInt32(pcommands[2], 16);
@@ -357,7 +361,8 @@ namespace NesExtendPatchTool
         private string[] SplitLine(string line, char[] splitChars)
         {
             // Splits on the first separator found. A token starting with a double quote runs
-            // through the closing quote, and the quotes are kept for TrimQuotedString to strip.
+            // through the closing quote, or to the end of the line when there is none, and the
+            // quotes are kept for TrimQuotedString to strip.
             // Two adjacent separators yield an empty token between them.
             var result = new List<string>();
 
@@ -370,7 +375,7 @@ namespace NesExtendPatchTool
                     // IndexOf returns the index of the closing quote, and the +1 puts the cut just
                     // after it, so the token includes both quotes.
                     int pos = line.IndexOf('"', 1) + 1;
-                    if (pos >= 0 && pos < n)
+                    if (pos > 0 && pos < n)
                     {
                         n = pos;
                     }

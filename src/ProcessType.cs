@@ -6,7 +6,7 @@ namespace NesExtendPatchTool
     enum ProcessType
     {
         /// <summary>
-        /// 何もしない (引数の数が合わないIPSやCOPY)
+        /// 何もしない (既定値)
         /// </summary>
         None = 0,
 

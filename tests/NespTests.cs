@@ -78,7 +78,7 @@ namespace NesExtendPatchTool.Tests
             string bPath = this.Write("b.nes", b);
             string script = "; parts of A and B\n" +
                 "C.SET_FILE \"b.nes\"\n" +
-                "HEAD\nPRG 1\nB.PRG 0\nCHR 0\nC.CHR1KB 3\nPRG8KB 1\nCOPY 10 4\nCOPY 10\nB.COPY A000 100\n";
+                "HEAD\nPRG 1\nB.PRG 0\nCHR 0\nC.CHR1KB 3\nPRG8KB 1\nCOPY 10 4\nB.COPY A000 100\n";
 
             byte[] result = this.Run(script, aPath, bPath);
 
