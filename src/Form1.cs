@@ -171,17 +171,17 @@ namespace NesExtendPatchTool
         {
             List<NespProcess> list = new List<NespProcess>();
 
-            StringReader StringReader = new StringReader(script);
-            string line = StringReader.ReadLine();
+            StringReader reader = new StringReader(script);
+            string line = reader.ReadLine();
             while (line != null)
             {
                 // Blank lines and lines starting with ';' are skipped; every other line becomes
                 // one step.
-                if (string.IsNullOrEmpty(line)) { line = StringReader.ReadLine(); continue; }
-                if (line.StartsWith(";")) { line = StringReader.ReadLine(); continue; }
+                if (string.IsNullOrEmpty(line)) { line = reader.ReadLine(); continue; }
+                if (line.StartsWith(";")) { line = reader.ReadLine(); continue; }
                 NespProcess process = new NespProcess(line);
                 list.Add(process);
-                line = StringReader.ReadLine();
+                line = reader.ReadLine();
             }
             return list.ToArray();
         }

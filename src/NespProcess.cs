@@ -232,8 +232,8 @@ namespace NesExtendPatchTool
                 // same rule.
                 case "PRG":
                     this.Size = 16384;
-                    int numh = Convert.ToInt32(pcommands[1]);
-                    this.Addr = this.Size * numh;
+                    int num = Convert.ToInt32(pcommands[1]);
+                    this.Addr = this.Size * num;
                     this.ProcessType = ProcessType.Add;
                     return;
 
