@@ -408,9 +408,7 @@ namespace NesExtendPatchTool
         /// <returns>2byte分の数値</returns>
         private int ReadInteger2Byte(byte[] data, int addr)
         {
-            int result = 0;
-            result = (data[addr] << 8) + data[addr + 1];
-            return result;
+            return (data[addr] << 8) + data[addr + 1];
         }
         /// <summary>
         /// 3byte分の数値にして返す
@@ -420,10 +418,8 @@ namespace NesExtendPatchTool
         /// <returns>3byte分の数値</returns>
         private int ReadInteger3Byte(byte[] data, int addr)
         {
-            int result = 0;
             // Big-endian: bytes 01 02 03 read as 0x010203.
-            result = (((data[addr] << 8) + data[addr + 1]) << 8) + data[addr + 2];
-            return result;
+            return (((data[addr] << 8) + data[addr + 1]) << 8) + data[addr + 2];
         }
     }
 
