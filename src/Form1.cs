@@ -134,7 +134,7 @@ namespace NesExtendPatchTool
         /// </summary>
         /// <param name="scriptPath">スクリプトのファイルパス</param>
         /// <param name="script">スクリプトの内容</param>
-        /// <param name="targetFiles">空行予約を検索するファイルのファイルパス</param>
+        /// <param name="targetFiles">ソースファイルのファイルパス (順にイニシャルA, B, C…)</param>
         public Nesp(string scriptPath, string script, string[] targetFiles)
         {
             string initScript = "";
@@ -157,13 +157,13 @@ namespace NesExtendPatchTool
         /// </summary>
         /// <param name="scriptPath">スクリプトのファイルパス</param>
         /// <param name="script">スクリプトの内容</param>
-        /// <param name="targetPath">空行予約を検索するファイルのファイルパス</param>
+        /// <param name="targetPath">ソースファイルのファイルパス</param>
         public Nesp(string scriptPath, string script, string targetPath)
             : this(scriptPath, script, new string[] { targetPath })
         {
         }
         /// <summary>
-        /// 文字列をプロセスリストに変節する
+        /// 文字列をプロセスリストに変換する
         /// </summary>
         /// <param name="script">文字列スクリプト</param>
         /// <returns>プロセスリスト</returns>
@@ -369,7 +369,7 @@ namespace NesExtendPatchTool
         public int Addr { get; set; }
         /// <summary>パッチデータ</summary>
         public byte[] Data { get; set; }
-        /// <summary>パッチ後のバッファサイズ</summary>
+        /// <summary>パッチデータのサイズ</summary>
         public int Size { get { if (Data == null) { return 0; } return Data.Length; } }
         /// <summary>
         /// コンストラクタ

@@ -152,7 +152,7 @@ namespace NesExtendPatchTool
             switch (this.Command)
             {
                 case "IPS":
-                    //イニシャル判定(EはEXEのE、Fはフォルダ指定のF)
+                    //イニシャル判定
                     ThrowExceptionIfSetInitial(text);
                     //引数なし
                     if (pcommands.Length == 1)
@@ -171,7 +171,7 @@ namespace NesExtendPatchTool
                     throw new Exception("NESP Script error");
 
                 case "FILE":
-                    //イニシャル判定(EはEXEのE、Fはフォルダ指定のF)
+                    //イニシャル判定
                     ThrowExceptionIfSetInitial(text);
                     // A missing file argument makes pcommands[1] throw, and the line is reported
                     // as a script error.
@@ -180,7 +180,7 @@ namespace NesExtendPatchTool
                     return;
                     
                 case "DUMMY":
-                    //イニシャル判定(EはEXEのE、Fはフォルダ指定のF)
+                    //イニシャル判定
                     ThrowExceptionIfSetInitial(text);
                     // DUMMY takes hexadecimal arguments. "DUMMY 4000" adds 0x4000 = 16384 zero
                     // bytes; "DUMMY FF 4000" fills the same size with 0xFF.
@@ -202,7 +202,7 @@ namespace NesExtendPatchTool
                     return;
                 
                 case "WRITE_FILE":
-                    //イニシャル判定(EはEXEのE、Fはフォルダ指定のF)
+                    //イニシャル判定
                     ThrowExceptionIfSetInitial(text);
                     this.Filename = this.TrimQuotedString(pcommands[1]);
                     this.ProcessType = ProcessType.WriteFile;
@@ -353,7 +353,7 @@ namespace NesExtendPatchTool
         }
 
         /// <summary>
-        /// スクリプトを分解して配列にして帰します
+        /// スクリプトを分解して配列にして返します
         /// </summary>
         /// <param name="line">スクリプト</param>
         /// <param name="splitChars">分解する文字</param>
@@ -414,10 +414,10 @@ namespace NesExtendPatchTool
         }
 
         /// <summary>
-        /// つらつらつらトリム
+        /// 前後のスペースとダブルクォートを取り除く
         /// </summary>
-        /// <param name="text">つらつらつら</param>
-        /// <returns>トリムされたつらつらつら</returns>
+        /// <param name="text">文字列</param>
+        /// <returns>トリムされた文字列</returns>
         private string TrimQuotedString(string text)
         {
             var result = string.Empty;
